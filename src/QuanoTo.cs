@@ -542,7 +542,7 @@ namespace FenleBex
 	}
 	#endregion
 	#region Error
-	public class Error
+	public class Error : IError
 	{
 		private string _errorCode;
 		private string _error;
