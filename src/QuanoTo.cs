@@ -189,9 +189,8 @@ namespace FenleBex
 				Member.SetAttribute("action","",member.Action.ToString());
 				Roster.AppendChild(Member);
       
-				// FullName must not be null: Length is read without a null check, unlike
-				// ExternalID.
-				if (member.FullName.Length!=0)
+				// FullName, like ExternalID, is left out when null or empty.
+				if (member.FullName!=null && member.FullName.Length!=0)
 				{
 					XmlElement FullName = xmlDoc.CreateElement("FullName","");
 					FullName.InnerText=member.FullName;
@@ -204,9 +203,8 @@ namespace FenleBex
 					if (phone.ExternalID!=null && phone.ExternalID.Length!=0) {Phone.SetAttribute("externalID","",phone.ExternalID);}
 					Member.AppendChild(Phone);
 
-					// Type must not be null for the same reason; PhoneNumber is always emitted,
-					// even when empty.
-					if (phone.Type.Length!=0)
+					// Type is left out the same way; PhoneNumber is always emitted, even when empty.
+					if (phone.Type!=null && phone.Type.Length!=0)
 					{
 						XmlElement Type = xmlDoc.CreateElement("Type","");
 						Type.InnerText=phone.Type;

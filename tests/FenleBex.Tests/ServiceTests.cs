@@ -126,16 +126,19 @@ namespace FenleBex.Tests
 		}
 
 		[Fact]
-		public void EmptyFieldsAreLeftOutButPhoneNumberIsSent()
+		public void EmptyOrUnsetFieldsAreLeftOutButPhoneNumberIsSent()
 		{
 			Member member = NewMember("", Member.enumMemberAction.Add, "", "");
 			member.Phones[0].ExternalID = "";
 			member.Phones[0].Type = "";
 			member.Phones[0].Extension = "";
 			_roster.Members.Add(member);
+			Member unset = new Member();
+			unset.Phones.Add(new Phone());
+			_roster.Members.Add(unset);
 			Assert.Equal("Success", _roster.ProcessGroupRoster());
-			XmlElement stored = (XmlElement)_service.Groups.SelectSingleNode("/Groups/Group[@ID='1001']/Roster/Member[2]");
-			Assert.Equal("<Member><Phone><PhoneNumber /></Phone></Member>", stored.OuterXml);
+			Assert.Equal("<Member><Phone><PhoneNumber /></Phone></Member>", _service.Groups.SelectSingleNode("/Groups/Group[@ID='1001']/Roster/Member[2]").OuterXml);
+			Assert.Equal("<Member><Phone><PhoneNumber /></Phone></Member>", _service.Groups.SelectSingleNode("/Groups/Group[@ID='1001']/Roster/Member[3]").OuterXml);
 		}
 	}
 }
