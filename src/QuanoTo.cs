@@ -20,19 +20,19 @@ namespace FenleBex
 			// GetRequestStream or GetResponse throws.
 			webRequest.Timeout = 1000000;
 			webRequest.ContentType = "application/octet-stream";
-			// ContentLength counts characters, which matches the ASCII byte count only because
-			// every character encodes to one byte; non-ASCII text in names still yields one byte
-			// per character, replaced with '?'.
-			webRequest.ContentLength = requestXML.Length;
+			// ContentLength counts the UTF-8 bytes, which differ from the characters for non-ASCII
+			// text in names.
+			byte[] requestBytes = Encoding.UTF8.GetBytes(requestXML);
+			webRequest.ContentLength = requestBytes.Length;
 			Stream postStream = webRequest.GetRequestStream();
 			// The byte count written must equal ContentLength set above, or the request fails when
 			// the stream is closed.
-			postStream.Write(Encoding.ASCII.GetBytes(requestXML), 0, requestXML.Length);
+			postStream.Write(requestBytes, 0, requestBytes.Length);
 			postStream.Close();
   
 			// Build Web Response Object Model
 			WebResponse webResponse = webRequest.GetResponse();
-			StreamReader sr = new StreamReader(webResponse.GetResponseStream(), Encoding.ASCII);
+			StreamReader sr = new StreamReader(webResponse.GetResponseStream(), Encoding.UTF8);
 			XmlDocument xmlDoc = new XmlDocument();
 			// A null resolver stops the parser from fetching external DTDs or entities named in
 			// the response.
@@ -71,9 +71,9 @@ namespace FenleBex
   
 			// Find Result Node
 			XmlElement XmlElem = (XmlElement)rootElem.SelectSingleNode("//Response/Result");
-			// SelectSingleNode returns null when no Response/Result element exists, so a response
-			// lacking it throws NullReferenceException here.
-			if (XmlElem.HasAttribute("status"))
+			// SelectSingleNode returns null when no Response/Result element exists; the status is
+			// then empty.
+			if (XmlElem != null && XmlElem.HasAttribute("status"))
 			{
 				status = XmlElem.GetAttribute("status").ToString();
 			}

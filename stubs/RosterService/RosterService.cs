@@ -51,8 +51,8 @@ namespace Stubs
 			while (true)
 			{
 				HttpListenerContext context = _listener.GetContext();
-				string requestXML = new StreamReader(context.Request.InputStream, Encoding.ASCII).ReadToEnd();
-				byte[] answer = Encoding.ASCII.GetBytes(Answer(requestXML));
+				string requestXML = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();
+				byte[] answer = Encoding.UTF8.GetBytes(Answer(requestXML));
 				context.Response.ContentType = "text/xml";
 				context.Response.OutputStream.Write(answer, 0, answer.Length);
 				context.Response.Close();
