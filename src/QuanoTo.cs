@@ -44,7 +44,7 @@ namespace FenleBex
 			webResponse.Close();
 			// The reparsed document, not the raw text, is handed back, so callers parse a second
 			// time from this string.
-			responseXML = xmlDoc.OuterXml.ToString();
+			responseXML = xmlDoc.OuterXml;
 			string status = ProcessWebResponse(responseXML, _errors);
   
 			xmlDoc = null;
@@ -75,7 +75,7 @@ namespace FenleBex
 			// then empty.
 			if (XmlElem != null && XmlElem.HasAttribute("status"))
 			{
-				status = XmlElem.GetAttribute("status").ToString();
+				status = XmlElem.GetAttribute("status");
 			}
   
 			// Loop through Errors to notify User of any Problems
@@ -87,11 +87,11 @@ namespace FenleBex
 				FenleBex.Error _err = new Error();
 				if (Error.HasAttribute("errorCode"))
 				{
-					_err.ErrorCode = Error.GetAttribute("errorCode").ToString();
+					_err.ErrorCode = Error.GetAttribute("errorCode");
 				}
 				if (Error.HasAttribute("message"))
 				{
-					_err.Description = Error.GetAttribute("message").ToString();
+					_err.Description = Error.GetAttribute("message");
 				}
 				_errors.Add(_err);
 			}
@@ -224,7 +224,7 @@ namespace FenleBex
 				}
 			}
         
-			string requestXML=xmlDoc.OuterXml.ToString();
+			string requestXML=xmlDoc.OuterXml;
 			string responseXML="";
 			string status = Functions.ProcessWebRequest(requestXML, _httpPost, Errors, ref responseXML);
 			// Forces a full collection after each call; this blocks the caller until finalizers
@@ -250,7 +250,7 @@ namespace FenleBex
 			Group.SetAttribute("PIN","",_PIN);
 			rootnode.AppendChild(Group);
   
-			string requestXML=xmlDoc.OuterXml.ToString();
+			string requestXML=xmlDoc.OuterXml;
 			string responseXML="";
 			string status = Functions.ProcessWebRequest(requestXML, _httpPost, Errors, ref responseXML);
   
@@ -271,28 +271,28 @@ namespace FenleBex
 			XmlNode GroupNameNode = XmlElem.SelectSingleNode("GroupName");
 			if (GroupNameNode != null)
 			{
-				groupName = GroupNameNode.InnerText.ToString();
+				groupName = GroupNameNode.InnerText;
 			}		
       
 			// Get GroupType
 			XmlNode GroupTypeNode = XmlElem.SelectSingleNode("GroupType");
 			if (GroupTypeNode != null)
 			{
-				groupType = GroupTypeNode.InnerText.ToString();
+				groupType = GroupTypeNode.InnerText;
 			}		
   
 			// Get MaxSubGroups
 			XmlNode MaxSubGroupsNode = XmlElem.SelectSingleNode("MaxSubGroups");
 			if (MaxSubGroupsNode != null)
 			{
-				maxSubGroups = MaxSubGroupsNode.InnerText.ToString(); 
+				maxSubGroups = MaxSubGroupsNode.InnerText; 
 			}		
   
 			// Get MaxPhoneNumbers
 			XmlNode MaxPhoneNumbersNode = XmlElem.SelectSingleNode("MaxPhoneNumbers");
 			if (MaxPhoneNumbersNode != null)
 			{
-				maxPhoneNumbers = MaxPhoneNumbersNode.InnerText.ToString(); 
+				maxPhoneNumbers = MaxPhoneNumbersNode.InnerText; 
 			}		
   
 			GC.Collect();
@@ -316,7 +316,7 @@ namespace FenleBex
 			Group.SetAttribute("PIN","",_PIN);
 			rootnode.AppendChild(Group);
   
-			string requestXML=xmlDoc.OuterXml.ToString();
+			string requestXML=xmlDoc.OuterXml;
 			string responseXML="";
 			string status = Functions.ProcessWebRequest(requestXML, _httpPost, Errors, ref responseXML);
   
@@ -335,14 +335,14 @@ namespace FenleBex
 			XmlNode SalesRepKeyNode = XmlElem.SelectSingleNode("SalesRepKey");
 			if (SalesRepKeyNode != null)
 			{
-				salesRepKey = SalesRepKeyNode.InnerText.ToString();
+				salesRepKey = SalesRepKeyNode.InnerText;
 			}		
       
 			// Get SalesRep
 			XmlNode SalesRepNode = XmlElem.SelectSingleNode("SalesRep");
 			if (SalesRepNode != null)
 			{
-				salesRep = SalesRepNode.InnerText.ToString();
+				salesRep = SalesRepNode.InnerText;
 			}		
   
 			GC.Collect();
@@ -365,7 +365,7 @@ namespace FenleBex
 			Group.SetAttribute("PIN","",_PIN);
 			rootnode.AppendChild(Group);
   
-			string requestXML=xmlDoc.OuterXml.ToString();
+			string requestXML=xmlDoc.OuterXml;
 			string responseXML="";
 			string status = Functions.ProcessWebRequest(requestXML, _httpPost, Errors, ref responseXML);
   
@@ -384,14 +384,14 @@ namespace FenleBex
 			XmlNode SponsorKeyNode = XmlElem.SelectSingleNode("SponsorKey");
 			if (SponsorKeyNode != null)
 			{
-				sponsorKey = SponsorKeyNode.InnerText.ToString();
+				sponsorKey = SponsorKeyNode.InnerText;
 			}		
 			
 			// Get Sponsor
 			XmlNode SponsorNode = XmlElem.SelectSingleNode("Sponsor");
 			if (SponsorNode != null)
 			{
-				sponsor = SponsorNode.InnerText.ToString();
+				sponsor = SponsorNode.InnerText;
 			}		
 			
 			GC.Collect();
