@@ -464,11 +464,11 @@ namespace FenleBex
 		/// </summary>
 		public int IndexOf(string value)
 		{
-			int iLen = -1;
+			int index = -1;
 			foreach (Member member in List)
 			{
-				iLen++;
-				if (member.ExternalID == value) return iLen;
+				index++;
+				if (member.ExternalID == value) return index;
 			}
 			return -1;
 		}
@@ -529,11 +529,11 @@ namespace FenleBex
 		/// </summary>
 		public int IndexOf(string value)
 		{
-			int iLen = -1;
+			int index = -1;
 			foreach (Phone phone in List)
 			{
-				iLen++;
-				if (phone.ExternalID == value) return iLen;
+				index++;
+				if (phone.ExternalID == value) return index;
 			}
 			return -1;
 		}
